@@ -407,9 +407,8 @@ public sealed class DiskUsageView : UserControl
         {
             scrollPosVelocity *= 0.9;
         }
-        // offsetY is clamped so it never goes above 0. However, the unclamped sp2 is returned, so
-        // the hit-test shift in drawMiscProjects can run ahead of the drawn content while
-        // overscrolling at the top.
+        // offsetY is clamped so it never goes above 0, and the clamped value is returned, so the
+        // hit-test shift in drawMiscProjects stays with the drawn content at the top.
         int sp2 = offsetY + (int)System.Math.Round(scrollPosVelocity);
         if(sp2 > 0)
         {
@@ -419,7 +418,7 @@ public sealed class DiskUsageView : UserControl
         {
             offsetY = sp2;
         }
-        return sp2;
+        return offsetY;
     }
     /// <summary>
     /// Lists bundles as rows until a row would start below the visible area. Only bundles on

@@ -1,0 +1,20 @@
+using System;
+
+/// <summary>
+/// Flags of a file or folder; TreeNode.IsHidden tests UserInstalledSoftware.
+/// </summary>
+[Flags]
+public enum ImageFlags {
+    UserInstalledSoftware = 1
+}
+
+/// <summary>
+/// The state a raw volume read carries between calls.
+/// </summary>
+internal struct ContextBlock {
+}
+
+/// <summary>
+/// Called for a node as a drive is read.
+/// </summary>
+internal delegate void NodeAction(TreeNode node);
