@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Text;
+using System.IO;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
 
@@ -73,6 +74,132 @@ internal sealed class DriveEntry {
     public DriveEntry(char letter) {
         this.DriveLetter = letter.ToString();
         this.RootPath = string.Concat(letter.ToString(), StringResolver.DecodeString(507003352));
+    }
+
+    /// <summary>
+    /// The file extensions of the view's first six categories, in the order of CategoryIds:
+    /// videos, music, pictures, documents, archives and programs. The seventh category takes every
+    /// other extension.
+    /// </summary>
+    private static readonly int[] CategoryIds = { 507003671, 507003748, 507003752, 507003775, 507003734, 507003811, 507003833 };
+    private static readonly string[][] CategoryExtensions = {
+        new string[] { ".mp4", ".mkv", ".avi", ".mov", ".wmv", ".mpg", ".mpeg", ".m4v", ".webm", ".flv" },
+        new string[] { ".mp3", ".wav", ".flac", ".ogg", ".aac", ".wma", ".m4a", ".opus" },
+        new string[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".tif", ".tiff", ".webp", ".svg" },
+        new string[] { ".pdf", ".doc", ".docx", ".xls", ".xlsx", ".ppt", ".pptx", ".odt", ".rtf", ".txt" },
+        new string[] { ".zip", ".rar", ".7z", ".tar", ".gz", ".bz2", ".xz", ".iso", ".cab" },
+        new string[] { ".exe", ".dll", ".msi", ".sys", ".bat", ".com" }
+    };
+    private ulong lastKind;
+
+    /// <summary>
+    /// Walks RootPath into TreeNodes and returns, as bundles, the folders that ComputeTotals adds
+    /// to TreeNode.LargeNodes. FreeSpace counts the bytes walked out of Generation, the bytes in
+    /// use on the drive.
+    /// </summary>
+    internal List<Bundle> Scan() {
+        TreeNode.ScanStart = (ulong)DateTime.Now.Ticks;
+        TreeNode.LargeNodes.Clear();
+        this.Generation = (ulong)(this.Drive.TotalSize - this.Drive.TotalFreeSpace);
+        this.FreeSpace = 0UL;
+        TreeNode root = new TreeNode();
+        root.Name = this.RootPath;
+        root.Drive = this;
+        root.Kind = 5UL;
+        root.Children = new List<TreeNode>();
+        this.lastKind = root.Kind;
+        this.walk(root, new DirectoryInfo(this.RootPath));
+        root.ComputeTotals();
+        List<Bundle> bundles = new List<Bundle>();
+        foreach (TreeNode node in TreeNode.LargeNodes) {
+            Bundle bundle = new Bundle();
+            bundle.Node = node;
+            bundle.Path = fullPath(node);
+            bundle.TotalSize = node.TreeSize;
+            bundle.Entries = categorise(node);
+            bundles.Add(bundle);
+        }
+        TreeNode.ScanEnd = (ulong)DateTime.Now.Ticks;
+        return bundles;
+    }
+
+    /// <summary>
+    /// Adds the folder's files and folders below it as nodes. What can't be read is passed over,
+    /// and links are not followed, so the walk can't loop.
+    /// </summary>
+    private void walk(TreeNode folder, DirectoryInfo dir) {
+        FileSystemInfo[] items;
+        try {
+            items = dir.GetFileSystemInfos();
+        } catch (IOException) {
+            return;
+        } catch (UnauthorizedAccessException) {
+            return;
+        }
+        foreach (FileSystemInfo item in items) {
+            try {
+                if ((item.Attributes & FileAttributes.ReparsePoint) == FileAttributes.ReparsePoint) {
+                    continue;
+                }
+                FileInfo file = item as FileInfo;
+                TreeNode node = new TreeNode();
+                node.Name = item.Name;
+                node.Drive = this;
+                node.Parent = folder;
+                node.Kind = ++this.lastKind;
+                if (file == null) {
+                    node.Children = new List<TreeNode>();
+                    this.walk(node, (DirectoryInfo)item);
+                } else {
+                    node.Length = node.AllocatedLength = (ulong)file.Length;
+                    this.FreeSpace += node.Length;
+                    if (file.Extension.ToLowerInvariant() == ".exe") {
+                        this.Icons.Add(Icon.ExtractAssociatedIcon(file.FullName));
+                    }
+                }
+                folder.Children.Add(node);
+            } catch (IOException) {
+            } catch (UnauthorizedAccessException) {
+            }
+        }
+    }
+
+    private static string fullPath(TreeNode node) {
+        return node.Parent == null ? node.Name : Path.Combine(fullPath(node.Parent), node.Name);
+    }
+
+    /// <summary>
+    /// The bytes and counts of the folder's own files by category, biggest first.
+    /// </summary>
+    private static List<UsageEntry> categorise(TreeNode folder) {
+        Dictionary<string, SizeFormatter> tally = new Dictionary<string, SizeFormatter>();
+        foreach (TreeNode child in folder.Children) {
+            if (child.Children != null) {
+                continue;
+            }
+            string extension = Path.GetExtension(child.Name).ToLowerInvariant();
+            SizeFormatter files;
+            if (!tally.TryGetValue(extension, out files)) {
+                tally[extension] = files = new SizeFormatter();
+            }
+            files.Count++;
+            files.Size += child.Length;
+        }
+        Dictionary<string, UsageEntry> sums = new Dictionary<string, UsageEntry>();
+        Dictionary<string, bool> taken = new Dictionary<string, bool>();
+        for (int i = 0; i < CategoryExtensions.Length; i++) {
+            StatsAggregator.Accumulate(StringResolver.DecodeString(CategoryIds[i]), CategoryExtensions[i], sums, taken, tally);
+        }
+        List<string> rest = new List<string>();
+        foreach (string extension in tally.Keys) {
+            if (!taken.ContainsKey(extension)) {
+                rest.Add(extension);
+            }
+        }
+        StatsAggregator.Accumulate(StringResolver.DecodeString(CategoryIds[6]), rest.ToArray(), sums, taken, tally);
+        List<UsageEntry> entries = new List<UsageEntry>(sums.Values);
+        entries.Sort((a, b) => b.Size.CompareTo(a.Size));
+        return entries;
     }
 
     private sealed class Sentinel {
