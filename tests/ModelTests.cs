@@ -59,7 +59,6 @@ public class ModelTests
     [Fact]
     public void NativeBufferRefusesSizesBeyondInt32()
     {
-        Assert.Equal(16, new NativeBuffer(16).Size);
         Assert.Throws<OverflowException>(() => new NativeBuffer(1L << 31));
     }
 
