@@ -20,6 +20,8 @@ public sealed class DiskUsageView : UserControl
     private Font fnt2 = new Font(StringResolver.DecodeString(507003651), 20, FontStyle.Bold);
     private Font fnt3 = new Font(StringResolver.DecodeString(507003651), 16, FontStyle.Bold);
     private Font fnt4 = new Font(StringResolver.DecodeString(507003651), 12, FontStyle.Regular);
+    private Font fnt5 = new Font(StringResolver.DecodeString(507003651), 12, FontStyle.Bold);
+    private Font fnt6 = new Font(StringResolver.DecodeString(507003651), 10);
     private Pen penHilite = new Pen(Brushes.Orange, 3);
     private Pen penReport = new Pen(new HatchBrush(HatchStyle.Percent25,Color.DarkBlue,Color.Transparent) ,8);
     private Pen penRoot = new Pen(new HatchBrush(HatchStyle.LargeConfetti,Color.DodgerBlue,Color.Transparent) ,8);
@@ -124,8 +126,8 @@ public sealed class DiskUsageView : UserControl
     }
     protected override void OnResize(EventArgs e)
     {
-        // Takes the same lock as drawControl, so the bitmap is not swapped while it is being
-        // copied to the screen.
+        // Takes the same lock as RenderLoop and drawControl, so the bitmap is not swapped or
+        // disposed while it is being drawn or copied to the screen.
         lock(this)
         {
             try
@@ -134,7 +136,9 @@ public sealed class DiskUsageView : UserControl
                 // while minimized, is swallowed and the old bitmap is kept.
                 if(graph.Width != this.Width || graph.Height != this.Height)
                 {
+                    Bitmap old = graph;
                     graph = new Bitmap(this.Width,this.Height);
+                    old.Dispose();
                 }
             }
             catch{}
@@ -143,17 +147,20 @@ public sealed class DiskUsageView : UserControl
     }
 
     /// <summary>
-    /// Never returns, because x is never changed. It must run on its own thread, and every frame
-    /// error is swallowed so that one bad frame cannot stop the loop.
+    /// Runs until the control is disposed. It must run on its own thread, and every frame error
+    /// is swallowed so that one bad frame cannot stop the loop.
     /// </summary>
     public void RenderLoop()
     {
         int x = 0;
-        while(x == 0)
+        while(x == 0 && ! IsDisposed)
         {
             try
             {
-                RenderFrame();
+                lock(this)
+                {
+                    RenderFrame();
+                }
                 drawControl();
             }
             catch{}
@@ -163,10 +170,11 @@ public sealed class DiskUsageView : UserControl
     }
     public void RenderFrame()
     {
+        Graphics g = null;
         try
         {
             Bitmap bmp = graph;
-            Graphics g = Graphics.FromImage(bmp);
+            g = Graphics.FromImage(bmp);
             g.Clear(Color.White);
             g.SmoothingMode = SmoothingMode.AntiAlias;
             // Init if screen mode changed  
@@ -202,6 +210,10 @@ public sealed class DiskUsageView : UserControl
                 // 160 px side panel.
                 Rectangle rct = new Rectangle (wpd ,hpd,bmp.Width - wpd * 2 - pnl,70);
                 int offs = getScrollPos();
+                // getScrollPos has just moved offsetY, so the rows are drawn at the offset that
+                // the hover test in drawMiscProjects uses.
+                g.ResetTransform();
+                g.TranslateTransform(offsetX,offs);
                 rct = drawMiscProjects(bmp,g,pbx,pby,rct,offs);
                 g.ResetTransform();
                 // In eMisc mode the side panel is always fully shown, because soc equals pnl.
@@ -214,6 +226,13 @@ public sealed class DiskUsageView : UserControl
         catch(Exception e)
         {
             e.ToString();
+        }
+        finally
+        {
+            if(g != null)
+            {
+                g.Dispose();
+            }
         }
     }
     /// <summary>
@@ -327,7 +346,7 @@ public sealed class DiskUsageView : UserControl
             }
             Image img = ImageResources.GetBitmapFive();
             g.DrawImage(img,rctImg.X + 5, rctImg.Y + 5);
-            g.DrawString(sck.RootPath, new Font(fnt4,FontStyle.Bold), Brushes.Black, rctImg.X + 10, rctImg.Y + 8);
+            g.DrawString(sck.RootPath, fnt5, Brushes.Black, rctImg.X + 10, rctImg.Y + 8);
 
             shl++;
             if(shl < iX)
@@ -360,7 +379,7 @@ public sealed class DiskUsageView : UserControl
 
         int yh = 80;
         Rectangle rctm = new Rectangle(rct.Left, rct.Height - yh, rct.Width, yh);
-        g.DrawString(StringResolver.DecodeString(507003800), new Font(fnt4,FontStyle.Bold), Brushes.White, rctm, sfCenterCenter);
+        g.DrawString(StringResolver.DecodeString(507003800), fnt5, Brushes.White, rctm, sfCenterCenter);
 
         bool useAddImg = false;
 
@@ -533,13 +552,17 @@ public sealed class DiskUsageView : UserControl
         {
             Boolean sprt;
             dicSP.TryGetValue(spt, out sprt);
-            dicSP[spt] = !sprt;
+            // RenderLoop draws under the same lock, so the render thread never reads dicSP during
+            // an insert.
+            lock(this)
+            {
+                dicSP[spt] = !sprt;
+            }
         }
-        // The refresher field is read twice, so a concurrent removal between the check and the
-        // call could leave it null.
-        if(replace && refresher != null)
+        ThreadStart rfr = refresher;
+        if(replace && rfr != null)
         {
-            refresher();
+            rfr();
         }
         if(replace2)
         {
@@ -620,6 +643,7 @@ public sealed class DiskUsageView : UserControl
             // large lstIcons can grow.
             if(pnt.Y < -500 || pnt.Y > 2000 || pnt.X < -500 || pnt.X > 2500)
             {
+                ic.Picture.Dispose();
                 lstIcons.RemoveAt(j);
                 continue;
             }
@@ -713,11 +737,11 @@ public sealed class DiskUsageView : UserControl
         dd++;
         if(ztats)
         {
-            g.DrawString(dr.ToString() + StringResolver.DecodeString(507003432),new Font(StringResolver.DecodeString(507003651),10),Brushes.Red,new Point(5,5));
+            g.DrawString(dr.ToString() + StringResolver.DecodeString(507003432),fnt6,Brushes.Red,new Point(5,5));
         }
         if(tstMdl != null)
         {
-            g.DrawString(tstMdl,new Font(StringResolver.DecodeString(507003651),10),Brushes.Red,new Point(5,18));
+            g.DrawString(tstMdl,fnt6,Brushes.Red,new Point(5,18));
         }
     }
     void drawControl()

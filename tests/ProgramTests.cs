@@ -37,7 +37,14 @@ public class ProgramTests
     [Fact]
     public void StartScansTheNamedFolderAndListsItsBigFolder()
     {
-        WithStartedForm((form, big) => Assert.Equal(big, Assert.Single(form.view.bundles).Path));
+        WithStartedForm((form, big) =>
+        {
+            Assert.Equal(big, Assert.Single(form.view.bundles).Path);
+            // A resize frees the view's old bitmap while the render thread draws.
+            Bitmap old = Helpers.Get<Bitmap>(form.view, "graph");
+            form.ClientSize = new Size(700, 500);
+            Assert.Throws<ArgumentException>(() => old.Width);
+        });
     }
 
     [Fact]

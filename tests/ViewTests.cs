@@ -114,6 +114,9 @@ public class ViewTests
         view.RenderFrame();
 
         Helpers.Call(view, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 300, 300, -120));
+        // While the list moves, the hovered row is the one drawn under the cursor.
+        Assert.Same(second, Hovered(view, new Point(100, 85)));
+        Assert.NotEqual(Color.White.ToArgb(), Helpers.Get<Bitmap>(view, "graph").GetPixel(100, 85).ToArgb());
         for (int i = 0; i < 50; i++) view.RenderFrame();
         Assert.True(view.offsetY < 0);
         Helpers.Call(view, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 300, 300, 1200));
