@@ -752,9 +752,10 @@ public sealed class DiskUsageView : UserControl
             {
                 return;
             }
+            Graphics grp = null;
             try
             {
-                var grp = this.CreateGraphics();
+                grp = this.CreateGraphics();
                 var bg = BufferedGraphicsManager.Current.Allocate(grp, this.ClientRectangle);
                 try
                 {
@@ -774,10 +775,16 @@ public sealed class DiskUsageView : UserControl
                 {
                     bg.Dispose();
                 }
-                grp.Dispose();
             }
             catch
             {}
+            finally
+            {
+                if(grp != null)
+                {
+                    grp.Dispose();
+                }
+            }
         }
     }
     protected override void Dispose(bool disposing)
