@@ -1,13 +1,3 @@
-using System;
-
-/// <summary>
-/// Flags of a file or folder; TreeNode.IsHidden tests UserInstalledSoftware.
-/// </summary>
-[Flags]
-public enum ImageFlags {
-    UserInstalledSoftware = 1
-}
-
 /// <summary>
 /// The state a raw volume read carries between calls.
 /// </summary>

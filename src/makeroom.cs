@@ -273,7 +273,7 @@ public sealed class TreeNode {
     /// <summary>
     /// Flags regarding this file or folder.
     /// </summary>
-    public ImageFlags Attributes;
+    public FileAttributes Attributes;
     public Guid? FileId;
     public ulong TreeSize;
     /// <summary>
@@ -302,7 +302,7 @@ public sealed class TreeNode {
     }
 
     public bool IsHidden() {
-        return (this.Attributes & ImageFlags.UserInstalledSoftware) == ImageFlags.UserInstalledSoftware;
+        return (this.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden;
     }
 
     public override string ToString() {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -51,7 +52,7 @@ public class ModelTests
         Assert.True(file.IsValid());
         Assert.False(new TreeNode { Length = 1, Offset = 1 }.IsValid());
         Assert.False(file.IsHidden());
-        file.Attributes = ImageFlags.UserInstalledSoftware;
+        file.Attributes = FileAttributes.Hidden;
         Assert.True(file.IsHidden());
         Assert.Equal("3" + StringResolver.DecodeString(507003125) + "1", new VersionNumber(1, 3).ToString());
     }
