@@ -629,13 +629,13 @@ public sealed class DiskUsageView : UserControl
         {
             Thumbnail ic= lstIcons[j];
 
-            // Width holds the flight angle in degrees; the constant is pi/180. Height holds the
-            // distance from the launch point, and grows 10 px per frame.
-            double dbl = Math.Sin(ic.Width * 0.01745329251994329576923690768489);
-            double dbc = Math.Cos(ic.Width * 0.01745329251994329576923690768489);
+            // Angle is in degrees; the constant is pi/180. Distance is from the launch point, and
+            // grows 10 px per frame.
+            double dbl = Math.Sin(ic.Angle * 0.01745329251994329576923690768489);
+            double dbc = Math.Cos(ic.Angle * 0.01745329251994329576923690768489);
 
-            dbc = dbc * ic.Height;
-            dbl = dbl * ic.Height;
+            dbc = dbc * ic.Distance;
+            dbl = dbl * ic.Distance;
 
             Point pnt = new Point((int)(ic.Location.X + dbc),(int)(ic.Location.Y + dbl));
 
@@ -648,7 +648,7 @@ public sealed class DiskUsageView : UserControl
                 continue;
             }
 
-            ic.Height += 10;
+            ic.Distance += 10;
             g.DrawImageUnscaled(ic.Picture, pnt);
         }
     }
@@ -686,8 +686,8 @@ public sealed class DiskUsageView : UserControl
                         Thumbnail d = new Thumbnail();
                         d.Picture = u.ToBitmap();
                         d.Location = pnt;
-                        d.Width = rnd.Next(0,360);
-                        d.Height = 50;
+                        d.Angle = rnd.Next(0,360);
+                        d.Distance = 50;
                         lstIcons.Add(d);
                     }
                 }

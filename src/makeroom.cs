@@ -251,8 +251,8 @@ public sealed class NativeBuffer {
 public sealed class Thumbnail {
     public System.Drawing.Bitmap Picture;
     public Point Location;
-    public int Width;
-    public int Height;
+    public int Angle;
+    public int Distance;
 }
 
 /// <summary>
