@@ -693,12 +693,12 @@ public sealed class DiskUsageView : UserControl
                 }
                 // The r1 null check comes after r1.Icons has already been read, so a null entry
                 // throws earlier.
-                if(r1 != null && r1.Generation > 0)
+                if(r1 != null && r1.UsedBytes > 0)
                 {
                     double f = (double)r1.Drive.TotalFreeSpace / (double)r1.Drive.TotalSize;
-                    // Generation must be greater than 0 here, which the condition guarantees, so
+                    // UsedBytes must be greater than 0 here, which the condition guarantees, so
                     // this ratio never divides by zero.
-                    double fr = (double)r1.FreeSpace / (double)r1.Generation;
+                    double fr = (double)r1.ScannedBytes / (double)r1.UsedBytes;
 
                     drawDisk(g,pnt, intDiam, fr, f, r1.DriveLetter);
                 }
@@ -709,17 +709,17 @@ public sealed class DiskUsageView : UserControl
             }
         }
     }
-    private void drawDisk(Graphics g, Point center, int outerDiam, double pFree, double pSpace, string text)
+    private void drawDisk(Graphics g, Point center, int outerDiam, double pScanned, double pSpace, string text)
     {
         int innerDiam = outerDiam /6;
         Rectangle rct = new Rectangle(center.X-outerDiam / 2, center.Y-outerDiam / 2,outerDiam, outerDiam);
         Rectangle rctInner = new Rectangle(center.X-innerDiam / 2, center.Y-innerDiam / 2,innerDiam,innerDiam);
         // pSpace is the real free-space fraction of the drive. It is drawn counter-clockwise from
-        // 0°, and the pFree fraction fills clockwise inside the remaining arc. For example, with
-        // pSpace 0.25 and pFree 0.5, green spans -90°, end = 270 and blue spans 135°.
+        // 0°, and the pScanned fraction fills clockwise inside the remaining arc. For example, with
+        // pSpace 0.25 and pScanned 0.5, green spans -90°, end = 270 and blue spans 135°.
         int end = 360 - (int)(pSpace * 360);
         g.FillPie(bsh, rct, 0,360);
-        g.FillPie(bshBlue, rct, 0,(int)(pFree * end));
+        g.FillPie(bshBlue, rct, 0,(int)(pScanned * end));
         g.FillPie(bshGreen, rct, 0,-(int)(pSpace * 360));
         g.FillPie(brush1, rctInner, 0, 360);
         g.DrawString(text, fnt, Brushes.Black, rct, sfCenterCenter);

@@ -53,7 +53,7 @@ internal sealed class DriveEntry {
     /// </summary>
     public System.IO.DriveInfo Drive;
     public ulong TotalSize;
-    public ulong FreeSpace;
+    public ulong ScannedBytes;
     private unsafe byte* rawBuffer;
     /// <summary>
     /// The letter of this drive.
@@ -67,7 +67,7 @@ internal sealed class DriveEntry {
 
     private System.Security.Cryptography.MD5 hasher = System.Security.Cryptography.MD5.Create();
     public List<Icon> Icons = new List<Icon>();
-    public ulong Generation = 1U;
+    public ulong UsedBytes = 1U;
     public static Guid VolumeGuid = new Guid(StringResolver.DecodeString(507003010));
     public static NodeAction Logger = null;
 
@@ -94,14 +94,14 @@ internal sealed class DriveEntry {
 
     /// <summary>
     /// Walks RootPath into TreeNodes and returns, as bundles, the folders that ComputeTotals adds
-    /// to TreeNode.LargeNodes. FreeSpace counts the bytes walked out of Generation, the bytes in
+    /// to TreeNode.LargeNodes. ScannedBytes counts the bytes walked out of UsedBytes, the bytes in
     /// use on the drive.
     /// </summary>
     internal List<Bundle> Scan() {
         TreeNode.ScanStart = (ulong)DateTime.Now.Ticks;
         TreeNode.LargeNodes.Clear();
-        this.Generation = (ulong)(this.Drive.TotalSize - this.Drive.TotalFreeSpace);
-        this.FreeSpace = 0UL;
+        this.UsedBytes = (ulong)(this.Drive.TotalSize - this.Drive.TotalFreeSpace);
+        this.ScannedBytes = 0UL;
         TreeNode root = new TreeNode();
         root.Name = this.RootPath;
         root.Drive = this;
@@ -152,7 +152,7 @@ internal sealed class DriveEntry {
                     this.walk(node, (DirectoryInfo)item);
                 } else {
                     node.Length = node.AllocatedLength = (ulong)file.Length;
-                    this.FreeSpace += node.Length;
+                    this.ScannedBytes += node.Length;
                     if (file.Extension.ToLowerInvariant() == ".exe") {
                         this.Icons.Add(Icon.ExtractAssociatedIcon(file.FullName));
                     }

@@ -25,7 +25,7 @@ public class ScanTests
             Assert.Equal(new[] { 40 * MiB, 20 * MiB }, bundle.Entries.Take(2).Select(e => e.Size));
             Assert.Equal(new[] { 1, 1 }, bundle.Entries.Take(2).Select(e => e.Count));
             Assert.Equal(1000UL, bundle.Entries.Single(e => e.Name == StringResolver.DecodeString(507003833)).Size);
-            Assert.Equal(61 * MiB + 1010, drive.FreeSpace);
+            Assert.Equal(61 * MiB + 1010, drive.ScannedBytes);
             Assert.True(TreeNode.ScanStart > 0 && TreeNode.GetElapsed() < 100000000UL);
         }
         Assert.NotEmpty(drive.Icons);
