@@ -90,7 +90,7 @@ internal sealed class DriveEntry {
         new string[] { ".zip", ".rar", ".7z", ".tar", ".gz", ".bz2", ".xz", ".iso", ".cab" },
         new string[] { ".exe", ".dll", ".msi", ".sys", ".bat", ".com" }
     };
-    private ulong lastKind;
+    private ulong lastRecordNumber;
 
     /// <summary>
     /// Walks RootPath into TreeNodes and returns, as bundles, the folders that ComputeTotals adds
@@ -105,9 +105,9 @@ internal sealed class DriveEntry {
         TreeNode root = new TreeNode();
         root.Name = this.RootPath;
         root.Drive = this;
-        root.Kind = 5UL;
+        root.RecordNumber = 5UL;
         root.Children = new List<TreeNode>();
-        this.lastKind = root.Kind;
+        this.lastRecordNumber = root.RecordNumber;
         this.walk(root, new DirectoryInfo(this.RootPath));
         root.ComputeTotals();
         List<Bundle> bundles = new List<Bundle>();
@@ -146,7 +146,7 @@ internal sealed class DriveEntry {
                 node.Name = item.Name;
                 node.Drive = this;
                 node.Parent = folder;
-                node.Kind = ++this.lastKind;
+                node.RecordNumber = ++this.lastRecordNumber;
                 if (file == null) {
                     node.Children = new List<TreeNode>();
                     this.walk(node, (DirectoryInfo)item);
@@ -264,7 +264,7 @@ public sealed class TreeNode {
     /// </summary>
     public string Name = StringResolver.DecodeString(507003683);
     internal DriveEntry Drive;
-    public ulong Kind;
+    public ulong RecordNumber;
     public ulong? TotalLength = default(ulong?);
     public ulong? TotalAllocatedLength = default(ulong?);
     public ulong Length;
@@ -349,9 +349,9 @@ public sealed class TreeNode {
                 this.TotalAllocatedLength += current.TotalAllocatedLength.Value;
             }
             // TreeSize is compared against 52428800 bytes (50 MiB). A folder is listed only if its
-            // Kind exceeds 5 and it has a Children list; a folder with 60 MiB of TreeSize
+            // RecordNumber exceeds 5 and it has a Children list; a folder with 60 MiB of TreeSize
             // qualifies.
-            if (this.Kind > 5UL && this.TreeSize > 52428800UL) {
+            if (this.RecordNumber > 5UL && this.TreeSize > 52428800UL) {
                 TreeNode.LargeNodes.Add(this);
             }
         } else {
@@ -364,10 +364,10 @@ public sealed class TreeNode {
 
     /// <summary>
     /// Walks up the parents until a node with Entries is found, so a folder inherits the programs
-    /// of its nearest ancestor. A node with Kind 5 stops the search and returns null.
+    /// of its nearest ancestor. A node with RecordNumber 5 stops the search and returns null.
     /// </summary>
     internal List<AppEntry> GetEntries() {
-        if (this.Kind == 5UL) {
+        if (this.RecordNumber == 5UL) {
             return null;
         }
         if (this.Entries != null) {

@@ -10,11 +10,11 @@ public class ModelTests
     [Fact]
     public void ComputeTotalsListsFoldersWhoseOwnFilesPass50MiB()
     {
-        TreeNode root = new TreeNode { Kind = 5, Children = new List<TreeNode>() };
-        TreeNode big = new TreeNode { Kind = 6, Parent = root, Children = new List<TreeNode>() };
+        TreeNode root = new TreeNode { RecordNumber = 5, Children = new List<TreeNode>() };
+        TreeNode big = new TreeNode { RecordNumber = 6, Parent = root, Children = new List<TreeNode>() };
         root.Children.Add(big);
-        big.Children.Add(new TreeNode { Kind = 7, Parent = big, Length = 60UL << 20, AllocatedLength = 60UL << 20 });
-        root.Children.Add(new TreeNode { Kind = 8, Parent = root, Length = 70UL << 20, AllocatedLength = 70UL << 20 });
+        big.Children.Add(new TreeNode { RecordNumber = 7, Parent = big, Length = 60UL << 20, AllocatedLength = 60UL << 20 });
+        root.Children.Add(new TreeNode { RecordNumber = 8, Parent = root, Length = 70UL << 20, AllocatedLength = 70UL << 20 });
         TreeNode.LargeNodes.Clear();
 
         Assert.Equal(130UL << 20, root.ComputeTotals());
@@ -29,13 +29,13 @@ public class ModelTests
     public void GetEntriesTakesTheNearestAncestorsProgramsBelowTheRoot()
     {
         List<AppEntry> programs = new List<AppEntry> { new AppEntry { RawName = "raw" } };
-        TreeNode root = new TreeNode { Kind = 5, Entries = programs };
-        TreeNode folder = new TreeNode { Kind = 6, Parent = root, Entries = programs };
-        TreeNode file = new TreeNode { Kind = 7, Parent = folder };
+        TreeNode root = new TreeNode { RecordNumber = 5, Entries = programs };
+        TreeNode folder = new TreeNode { RecordNumber = 6, Parent = root, Entries = programs };
+        TreeNode file = new TreeNode { RecordNumber = 7, Parent = folder };
 
         Assert.Same(programs, file.GetEntries());
         Assert.Null(root.GetEntries());
-        Assert.Null(new TreeNode { Kind = 8, Parent = root }.GetEntries());
+        Assert.Null(new TreeNode { RecordNumber = 8, Parent = root }.GetEntries());
         Assert.Equal("raw", programs[0].ToString());
         programs[0].DisplayName = "shown";
         Assert.Equal("shown", programs[0].ToString());
