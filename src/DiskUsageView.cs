@@ -189,7 +189,7 @@ public sealed class DiskUsageView : UserControl
             if(viewMode == ViewMode.eDev)
             {
                 drawGraph(g);
-                drawFlyingCoin(g);
+                drawFlyingIcons(g);
                 g.ResetTransform();
                 if(offsetY < 0)
                 {
@@ -197,7 +197,7 @@ public sealed class DiskUsageView : UserControl
                     // with offsetY -300, Height 600 and pnl 160, soc = 300*160/600 = 80 px of the
                     // panel is visible.
                     int soc = -offsetY * pnl / this.Height;
-                    drawGameSelection(g,soc,pnl);
+                    drawSidePanel(g,soc,pnl);
                 }
             }
             else if(viewMode == ViewMode.eMisc)
@@ -211,13 +211,13 @@ public sealed class DiskUsageView : UserControl
                 Rectangle rct = new Rectangle (wpd ,hpd,bmp.Width - wpd * 2 - pnl,70);
                 int offs = getScrollPos();
                 // getScrollPos has just moved offsetY, so the rows are drawn at the offset that
-                // the hover test in drawMiscProjects uses.
+                // the hover test in drawBundles uses.
                 g.ResetTransform();
                 g.TranslateTransform(offsetX,offs);
-                rct = drawMiscProjects(bmp,g,pbx,pby,rct,offs);
+                rct = drawBundles(bmp,g,pbx,pby,rct,offs);
                 g.ResetTransform();
                 // In eMisc mode the side panel is always fully shown, because soc equals pnl.
-                drawGameSelection(g,pnl,pnl);
+                drawSidePanel(g,pnl,pnl);
 
             }
             drawStats(g);
@@ -240,7 +240,7 @@ public sealed class DiskUsageView : UserControl
     /// clickScrollButt, replace, replace2 and changeScrollPos. OnMouseDown acts on these, so a
     /// click only hits what was hovered in the last frame.
     /// </summary>
-    private void drawGameSelection(Graphics g, int soc, int pnl)
+    private void drawSidePanel(Graphics g, int soc, int pnl)
     {
         // soc is how many pixels of the panel are visible from the right edge. Values below pnl
         // leave part of the panel off-screen.
@@ -427,7 +427,7 @@ public sealed class DiskUsageView : UserControl
             scrollPosVelocity *= 0.9;
         }
         // offsetY is clamped so it never goes above 0, and the clamped value is returned, so the
-        // hit-test shift in drawMiscProjects stays with the drawn content at the top.
+        // hit-test shift in drawBundles stays with the drawn content at the top.
         int sp2 = offsetY + (int)System.Math.Round(scrollPosVelocity);
         if(sp2 > 0)
         {
@@ -444,7 +444,7 @@ public sealed class DiskUsageView : UserControl
     /// enabled drives are shown, and only if at least one of their top two entries is an enabled
     /// category.
     /// </summary>
-    private Rectangle drawMiscProjects(Bitmap bmp, Graphics g, int pbx, int pby, Rectangle rct, int offs)
+    private Rectangle drawBundles(Bitmap bmp, Graphics g, int pbx, int pby, Rectangle rct, int offs)
     {
         Bundle p1 = null; 
         // The second entry only counts, and is only drawn, when it is more than 10% of the
@@ -622,7 +622,7 @@ public sealed class DiskUsageView : UserControl
             g.DrawString(rpt.GetTitle(), fnt, Brushes.White, rctTitle, sfLeft);
         }
     }
-    private void drawFlyingCoin(Graphics g)
+    private void drawFlyingIcons(Graphics g)
     {
         // Walks the list backwards, so RemoveAt does not skip the next icon.
         for(int j = lstIcons.Count - 1; j >= 0; j--)
