@@ -40,7 +40,7 @@ public sealed class DiskUsageView : UserControl
 
     static ThreadStart refresher;
 
-    private Bundle clickSpecialEvent;
+    private Bundle hoveredBundle;
     public int offsetX;
     public int offsetY;
     private int dr;
@@ -58,12 +58,12 @@ public sealed class DiskUsageView : UserControl
     public Point cursorPosition;
     public bool edgeScrollEnabled;
     private double scrollPosVelocity;
-    private bool changeScrollPos;
-    private string clickScrollText;
-    private bool replace2;
-    private bool replace;
+    private bool hoveredHeader;
+    private string hoveredCategory;
+    private bool hoveredLink;
+    private bool hoveredRefresh;
     private bool mouseClick;
-    private DriveEntry clickScrollButt;
+    private DriveEntry hoveredDrive;
     private IContainer components;
     private Dictionary<string, Image> dicGameImages = new Dictionary<string, Image>();
     private Dictionary<string, bool> dicGame = new Dictionary<string, bool>();
@@ -236,8 +236,8 @@ public sealed class DiskUsageView : UserControl
         }
     }
     /// <summary>
-    /// Draws the side panel and records which item is under the cursor: clickScrollText,
-    /// clickScrollButt, replace, replace2 and changeScrollPos. OnMouseDown acts on these, so a
+    /// Draws the side panel and records which item is under the cursor: hoveredCategory,
+    /// hoveredDrive, hoveredRefresh, hoveredLink and hoveredHeader. OnMouseDown acts on these, so a
     /// click only hits what was hovered in the last frame.
     /// </summary>
     private void drawSidePanel(Graphics g, int soc, int pnl)
@@ -249,7 +249,7 @@ public sealed class DiskUsageView : UserControl
         Rectangle rctSub = new Rectangle(rct.Left,rct.Top,rct.Width,40);
         if(rctSub.Contains(cursorPosition))
         {
-            changeScrollPos = true;
+            hoveredHeader = true;
             using(Brush b = BrushFactory.GetBrush(Color.SaddleBrown,rctSub))
             {
                 g.FillRectangle(b, rctSub);
@@ -257,7 +257,7 @@ public sealed class DiskUsageView : UserControl
         }
         else
         {
-            changeScrollPos = false;
+            hoveredHeader = false;
         }
         g.DrawImage(ImageResources.GetBitmapOne(), rct.Left + 5, 5);
         g.DrawString(StringResolver.DecodeString(507003787), fnt2, Brushes.White, rct.Left + 37, 6);
@@ -306,7 +306,7 @@ public sealed class DiskUsageView : UserControl
                 rctImg.Offset(-(iX -1)* 50,50);
             }
         }
-        clickScrollText = sp;
+        hoveredCategory = sp;
         // drives must not be null here, or the foreach throws. In that case RenderFrame swallows
         // the exception and the frame ends early.
         DriveEntry sss = null;
@@ -359,7 +359,7 @@ public sealed class DiskUsageView : UserControl
                 rctImg.Offset(-(iX -1)* 50,50);
             }
         }
-        clickScrollButt = sss;
+        hoveredDrive = sss;
 
         bool useImg = false;
         Image imgAdd = ImageResources.GetBitmapTen();
@@ -375,7 +375,7 @@ public sealed class DiskUsageView : UserControl
             useImg = true;
         }
         g.DrawImage(ImageResources.GetBitmapTen(),rctAddButt);
-        replace = useImg;
+        hoveredRefresh = useImg;
 
         int yh = 80;
         Rectangle rctm = new Rectangle(rct.Left, rct.Height - yh, rct.Width, yh);
@@ -397,7 +397,7 @@ public sealed class DiskUsageView : UserControl
                 g.FillRectangle(b, rctbgrAddButtm);
             }
         }
-        replace2 = useAddImg;
+        hoveredLink = useAddImg;
     }
     /// <summary>
     /// Velocity-based scrolling. The cursor in the bottom 20% of the height speeds the scroll
@@ -521,7 +521,7 @@ public sealed class DiskUsageView : UserControl
             }
         }
         // Holds the hovered bundle, or null. OnMouseDown opens its Path.
-        clickSpecialEvent = p1;
+        hoveredBundle = p1;
         return rct;
     }
     protected override void OnMouseDown(MouseEventArgs e)
@@ -531,23 +531,23 @@ public sealed class DiskUsageView : UserControl
         base.OnMouseDown(e);
         // Each action uses the hover targets from the last rendered frame. Several of them can
         // fire on the same click if their areas overlap.
-        Bundle ift = clickSpecialEvent;
+        Bundle ift = hoveredBundle;
         if(ift != null)
         {
             System.Diagnostics.Process.Start(ift.Path);
         }
-        if(changeScrollPos)
+        if(hoveredHeader)
         {
             offsetY = 0;
         }
-        var tst = clickScrollText;
+        var tst = hoveredCategory;
         if(tst != null)
         {
             // The key came from enumerating dicGameImages, which has the same keys as dicGame, so
             // the indexer finds it.
             dicGame[tst] = ! dicGame[tst];
         }
-        DriveEntry spt = clickScrollButt;
+        DriveEntry spt = hoveredDrive;
         if(spt != null)
         {
             Boolean sprt;
@@ -560,11 +560,11 @@ public sealed class DiskUsageView : UserControl
             }
         }
         ThreadStart rfr = refresher;
-        if(replace && rfr != null)
+        if(hoveredRefresh && rfr != null)
         {
             rfr();
         }
-        if(replace2)
+        if(hoveredLink)
         {
             System.Diagnostics.Process.Start(StringResolver.DecodeString(507003901));
         }

@@ -45,7 +45,7 @@ public class ViewTests
     {
         view.cursorPosition = cursor;
         view.RenderFrame();
-        return Helpers.Get<Bundle>(view, "clickSpecialEvent");
+        return Helpers.Get<Bundle>(view, "hoveredBundle");
     }
 
     static void Click(DiskUsageView view, Point cursor)
