@@ -7,23 +7,22 @@ public sealed class StatsAggregator
     public StatsAggregator()
     {
     }
-    public static void Accumulate(string n, string[] h, Dictionary<string, UsageEntry> dicWtr,
-        Dictionary<string, bool> dicBlWtr, Dictionary<string, SizeFormatter> dicWkr)
+    public static void Accumulate(string name, string[] extensions, Dictionary<string, UsageEntry> sums,
+        Dictionary<string, bool> taken, Dictionary<string, SizeFormatter> tally)
     {
-        // Every name in h is marked in dicBlWtr. Entries from dicWkr whose key is in h are summed
-        // into the single UsageEntry for n, which is created on first use.
-        foreach(string i in h)
+        // Every extension is marked in taken. The tallies of the extensions are summed into the
+        // single UsageEntry for name, which is created on first use.
+        foreach(string extension in extensions)
         {
-            dicBlWtr[i] = true;
+            taken[extension] = true;
             UsageEntry b = null;
-            if(!dicWtr.TryGetValue(n, out b))
+            if(!sums.TryGetValue(name, out b))
             {
-                dicWtr[n] = b = new UsageEntry();
-                b.Name = n;
-                dicWtr[n] = b;
+                sums[name] = b = new UsageEntry();
+                b.Name = name;
             }
             SizeFormatter ff;
-            if(dicWkr.TryGetValue(i, out ff))
+            if(tally.TryGetValue(extension, out ff))
             {
 
                 b.Count += ff.Count;
