@@ -67,7 +67,7 @@ public sealed class DiskUsageView : UserControl
     private IContainer components;
     private Dictionary<string, Image> dicGameImages = new Dictionary<string, Image>();
     private Dictionary<string, bool> dicGame = new Dictionary<string, bool>();
-    private Dictionary<DriveEntry, bool> dicSP = new Dictionary<DriveEntry, bool>();
+    private Dictionary<DriveEntry, bool> dicDriveHidden = new Dictionary<DriveEntry, bool>();
 
     public DiskUsageView()
     {
@@ -319,8 +319,8 @@ public sealed class DiskUsageView : UserControl
         foreach(DriveEntry sck in drives)
         {
             bool disabled;
-            // A drive missing from dicSP reads as false, so every drive starts enabled.
-            dicSP.TryGetValue(sck, out disabled);
+            // A drive missing from dicDriveHidden reads as false, so every drive starts enabled.
+            dicDriveHidden.TryGetValue(sck, out disabled);
             if(! disabled)
             {
                 using(Brush b = BrushFactory.GetBrush(Color.FromArgb(100,Color.LimeGreen), rctImg))
@@ -459,7 +459,7 @@ public sealed class DiskUsageView : UserControl
             var mer = pr.Node.Drive;
 
             bool hidden;
-            dicSP.TryGetValue(mer, out hidden);
+            dicDriveHidden.TryGetValue(mer, out hidden);
             if(! hidden)
             {
                 // Entries must hold at least two items, and each Name must be a key in dicGame and
@@ -551,12 +551,12 @@ public sealed class DiskUsageView : UserControl
         if(spt != null)
         {
             Boolean sprt;
-            dicSP.TryGetValue(spt, out sprt);
-            // RenderLoop draws under the same lock, so the render thread never reads dicSP during
+            dicDriveHidden.TryGetValue(spt, out sprt);
+            // RenderLoop draws under the same lock, so the render thread never reads dicDriveHidden during
             // an insert.
             lock(this)
             {
-                dicSP[spt] = !sprt;
+                dicDriveHidden[spt] = !sprt;
             }
         }
         ThreadStart rfr = refresher;
