@@ -15,7 +15,7 @@ public sealed class SizeFormatter {
     /// <summary>
     /// A readable size in binary units, such as 1.5 GiB.
     /// </summary>
-    public static string ib(ulong size) {
+    public static string FormatBinary(ulong size) {
         return Scale(size, 1024D, new string[] { "B", "KiB", "MiB", "GiB", "TiB" });
     }
 

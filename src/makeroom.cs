@@ -306,7 +306,7 @@ public sealed class TreeNode {
     }
 
     public override string ToString() {
-        return this.GetPath() + StringResolver.DecodeString(507003090) + SizeFormatter.ib(this.TreeSize) + StringResolver.DecodeString(507003099);
+        return this.GetPath() + StringResolver.DecodeString(507003090) + SizeFormatter.FormatBinary(this.TreeSize) + StringResolver.DecodeString(507003099);
     }
 
     /// <summary>

@@ -48,7 +48,7 @@ public class ModelTests
         TreeNode file = new TreeNode { Name = "file", Parent = root, TreeSize = 2048, Length = 1, Offset = 1 };
 
         Assert.Equal("root" + StringResolver.DecodeString(507003707) + "file", file.GetPath());
-        Assert.Equal(file.GetPath() + StringResolver.DecodeString(507003090) + SizeFormatter.ib(2048) + StringResolver.DecodeString(507003099), file.ToString());
+        Assert.Equal(file.GetPath() + StringResolver.DecodeString(507003090) + SizeFormatter.FormatBinary(2048) + StringResolver.DecodeString(507003099), file.ToString());
         Assert.True(file.IsValid());
         Assert.False(new TreeNode { Length = 1, Offset = 1 }.IsValid());
         Assert.False(file.IsHidden());
