@@ -152,8 +152,7 @@ public sealed class DiskUsageView : UserControl
     /// </summary>
     public void RenderLoop()
     {
-        int x = 0;
-        while(x == 0 && ! IsDisposed)
+        while(! IsDisposed)
         {
             try
             {
@@ -676,8 +675,7 @@ public sealed class DiskUsageView : UserControl
                 Point pnt = new Point(graph.Width / 2 + offs, graph.Height / 2);
                 if(r1.Icons.Count > 0)
                 {
-                    Icon u = null;
-                    u = r1.Icons[0];
+                    Icon u = r1.Icons[0];
                     // Only the first pending icon per drive per frame is launched. The rest are
                     // dropped when the list is replaced.
                     r1.Icons = new List<Icon>();
