@@ -551,8 +551,8 @@ public sealed class DiskUsageView : UserControl
         {
             Boolean sprt;
             dicDriveHidden.TryGetValue(spt, out sprt);
-            // RenderLoop draws under the same lock, so the render thread never reads dicDriveHidden during
-            // an insert.
+            // RenderLoop draws under the same lock, so the render thread never reads dicDriveHidden
+            // during an insert.
             lock(this)
             {
                 dicDriveHidden[spt] = !sprt;

@@ -94,8 +94,8 @@ internal sealed class DriveEntry {
 
     /// <summary>
     /// Walks RootPath into TreeNodes and returns, as bundles, the folders that ComputeTotals adds
-    /// to TreeNode.LargeNodes. ScannedBytes counts the bytes walked out of UsedBytes, the bytes in
-    /// use on the drive.
+    /// to TreeNode.LargeNodes. ScannedBytes counts the bytes walked so far, and UsedBytes holds the
+    /// bytes in use on the drive.
     /// </summary>
     internal List<Bundle> Scan() {
         TreeNode.ScanStart = (ulong)DateTime.Now.Ticks;
